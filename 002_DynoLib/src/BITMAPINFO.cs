@@ -1,6 +1,9 @@
+using System.Runtime.InteropServices;
+
 namespace DynoLib
 {
     // Windows CE BITMAPINFOHEADER
+    [StructLayout(LayoutKind.Sequential)]
     public class BITMAPINFO
     {
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using OpenNETCF.Drawing;
 using System.Drawing;
+using System.Drawing.Imaging;
 
 namespace DynoLib
 {
@@ -166,6 +166,77 @@ namespace DynoLib
             LocalFree(pMem);
 
             return container;
+        }
+
+        /// <summary>
+        /// Blends src onto dest over the rectangle, clipped to both bitmaps: each pixel becomes
+        /// src * alpha + dest * (1 - alpha).
+        /// </summary>
+        public static void DrawAlphaBitmap(Bitmap dest, int x, int y, int width, int height, Bitmap src, double alpha)
+        {
+            Rectangle area = Rectangle.Intersect(new Rectangle(x, y, width, height), new Rectangle(0, 0, dest.Width, dest.Height));
+            area.Intersect(new Rectangle(0, 0, src.Width, src.Height));
+            if (area.Width <= 0 || area.Height <= 0)
+                return;
+
+            BitmapData data = LockAll(src, ImageLockMode.ReadOnly);
+            int[] pixels = new int[area.Width * area.Height];
+            for (int row = 0; row < area.Height; row++)
+                Marshal.Copy(Scan(data, area, row), pixels, row * area.Width, area.Width);
+            src.UnlockBits(data);
+
+            BlendOnto(dest, area, pixels, alpha);
+        }
+
+        /// <summary>
+        /// Blends one colour onto dest over the rectangle, clipped to it: each pixel becomes
+        /// colour * alpha + dest * (1 - alpha).
+        /// </summary>
+        public static void DrawAlphaRectangle(Bitmap dest, int x, int y, int width, int height, Color colour, double alpha)
+        {
+            Rectangle area = Rectangle.Intersect(new Rectangle(x, y, width, height), new Rectangle(0, 0, dest.Width, dest.Height));
+            if (area.Width <= 0 || area.Height <= 0)
+                return;
+
+            int[] pixels = new int[area.Width * area.Height];
+            for (int i = 0; i < pixels.Length; i++)
+                pixels[i] = colour.ToArgb();
+
+            BlendOnto(dest, area, pixels, alpha);
+        }
+
+        // The whole bitmap is locked: libgdiplus writes a locked part back at the wrong rows.
+        private static BitmapData LockAll(Bitmap bitmap, ImageLockMode mode)
+        {
+            return bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), mode, PixelFormat.Format32bppArgb);
+        }
+
+        private static IntPtr Scan(BitmapData data, Rectangle area, int row)
+        {
+            return new IntPtr(data.Scan0.ToInt64() + (area.Y + row) * data.Stride + area.X * 4);
+        }
+
+        // Blends the pixels, one per point of area row by row, onto dest; dest keeps its own alpha.
+        private static void BlendOnto(Bitmap dest, Rectangle area, int[] pixels, double alpha)
+        {
+            BitmapData data = LockAll(dest, ImageLockMode.ReadWrite);
+            int[] line = new int[area.Width];
+            for (int row = 0; row < area.Height; row++)
+            {
+                IntPtr scan = Scan(data, area, row);
+                Marshal.Copy(scan, line, 0, area.Width);
+                for (int col = 0; col < area.Width; col++)
+                {
+                    int s = pixels[row * area.Width + col];
+                    int d = line[col];
+                    int mixed = d & unchecked((int)0xFF000000);
+                    for (int shift = 0; shift < 24; shift += 8)
+                        mixed |= (int)(((s >> shift) & 0xFF) * alpha + ((d >> shift) & 0xFF) * (1 - alpha) + 0.5) << shift;
+                    line[col] = mixed;
+                }
+                Marshal.Copy(line, 0, scan, area.Width);
+            }
+            dest.UnlockBits(data);
         }
 
         // Creates a 24 bit uncompressed bitmap header of the given size.
