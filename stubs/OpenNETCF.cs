@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Microsoft.WindowsCE.Forms;
 
 namespace OpenNETCF
 {
@@ -69,17 +68,63 @@ namespace OpenNETCF.Windows.Forms
 
 	public class Application2
 	{
+		private const int PM_REMOVE = 1;
+		private const int SW_HIDE = 0;
 		private static List<IMessageFilter> filters = new List<IMessageFilter>();
+
+		[StructLayout(LayoutKind.Sequential)]
+		private struct MSG
+		{
+			public IntPtr hwnd;
+			public int message;
+			public IntPtr wParam;
+			public IntPtr lParam;
+			public int time;
+			public int x;
+			public int y;
+		}
+
+		[DllImport("coredll")]
+		private static extern bool PeekMessage(out MSG msg, IntPtr hWnd, int filterMin, int filterMax, int remove);
+
+		[DllImport("coredll")]
+		private static extern bool ShowWindow(IntPtr hWnd, int cmdShow);
 
 		public static void AddMessageFilter(IMessageFilter filter)
 		{
 			filters.Add(filter);
 		}
 
-		// Runs the Windows Forms loop for the form.
+		// Runs the Windows Forms loop for the form. A short timer pumps the device's message queue
+		// through the filters; a message that no filter takes has no device window to go to here
+		// and is dropped. The device is told when the form is shown or hidden. The filters belong
+		// to this loop and go when it ends.
 		public static void Run(Form mainForm)
 		{
-			Application.Run(mainForm);
+			Timer pump = new Timer();
+			pump.Interval = 50;
+			pump.Tick += delegate {
+				MSG msg;
+				while (PeekMessage(out msg, IntPtr.Zero, 0, 0, PM_REMOVE)) {
+					Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(msg.hwnd, msg.message, msg.wParam, msg.lParam);
+					foreach (IMessageFilter filter in filters.ToArray())
+						if (filter.PreFilterMessage(ref m))
+							break;
+				}
+			};
+			mainForm.VisibleChanged += delegate {
+				if (mainForm.Visible)
+					Win32.Win32Window.SetForegroundWindow(mainForm.Handle);
+				else
+					ShowWindow(mainForm.Handle, SW_HIDE);
+			};
+			pump.Start();
+			try {
+				Application.Run(mainForm);
+			} finally {
+				pump.Dispose();
+				filters.Clear();
+			}
 		}
 	}
 }

@@ -3,8 +3,9 @@
  * input-panel calls of DynoLib and of the OpenNETCF stand-in.
  *
  * - Windows: the top-level windows are read from the text file named by COREDLL_DESKTOP, again
- *   whenever it changes (stubs/desktop.txt tells its format). Closing, hiding and bringing to the
- *   front change the device in memory, not the file.
+ *   whenever it changes (stubs/desktop.txt tells its format): the device starts afresh with its
+ *   top visible window in front. Closing, hiding and bringing to the front change the device in
+ *   memory, not the file. Handles are numbered by line, topmost first.
  * - Keys: the file named by COREDLL_KEYS lists the key codes held down now, one a line. A key that
  *   becomes held while a hot key is registered for it queues a WM_HOTKEY for PeekMessage.
  * - Each change to the device is told in one line on stderr.
@@ -138,9 +139,7 @@ static void load_desktop(void)
 		w->closed = 0;
 		order[live++] = count++;
 	}
-	/* A form in front stays there; otherwise the top visible window of the new desktop is. */
-	if (foreground == 0 || (foreground >= WINDOW_BASE && foreground < WINDOW_BASE + 1 + MAX_WINDOWS))
-		foreground = top_visible_handle();
+	foreground = top_visible_handle();
 }
 
 /* The index of a live window of the device; -1 for a handle it did not make (a live window),

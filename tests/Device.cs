@@ -15,7 +15,8 @@ namespace Dynamo3.Tests
 		public static void Desktop(params string[] windows)
 		{
 			string file = Path.Combine(dir, "desktop.txt");
-			File.WriteAllText(file, string.Join("\n", windows) + "\n");
+			// A new first line each time: a desktop written again starts the device afresh.
+			File.WriteAllText(file, "# " + Guid.NewGuid() + "\n" + string.Join("\n", windows) + "\n");
 			Environment.SetEnvironmentVariable("COREDLL_DESKTOP", file);
 		}
 

@@ -89,6 +89,7 @@ namespace Dynamo3
 			this.imageAtts.SetColorKey(Color.FromArgb(255,10,10), Color.FromArgb(255,10,10));
 			this.loadSettings();
 			this.applySettings();
+			this.setSize();
 			SweepAllProgs();
 		}
 		private void exitMenuItem_Click(object sender, System.EventArgs e)
@@ -98,12 +99,15 @@ namespace Dynamo3
 		}
 
 		private void tidyForClose(){
+			KeyCatcher.UnhookAllKeys(this.Handle);
+			this.snapshotTimer.Enabled = false;
         }
 
 		private void DynamoForm_Load(object sender, System.EventArgs e)
 		{
 			this.initSnapshotTimer();
 			this.initKeyDownTimer();
+			this.initHotKey();
 		}
 		private void loadSettings()
 		{
@@ -235,6 +239,9 @@ namespace Dynamo3
 			base.OnMouseDown (e);
 		}
 		private void initHotKey(){
+			this.KeyCatcherFilter = new KeyCatcherFilter();
+			this.KeyCatcherFilter.HotKeyPressed += new HotKeyPressedHandler(this.KeyCatcherFilter_HotKeyPressed);
+			OpenNETCF.Windows.Forms.Application2.AddMessageFilter(this.KeyCatcherFilter);
 		}
 
 		private void initSnapshotTimer(){
@@ -331,6 +338,8 @@ namespace Dynamo3
 
 	private void KeyCatcherFilter_HotKeyPressed()
 	{
+		this.CheckScreenImage(true);
+		this.Visible = true;
 	}
 		/// <summary>
 		/// Make sure the proggie still exists - not a nice way to do this at all
