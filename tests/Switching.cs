@@ -170,6 +170,24 @@ namespace Dynamo3.Tests
 		}
 
 		[Fact]
+		public void HoldingAKeyClosesTheSelectedProgram()
+		{
+			RunShown(form => {
+				form.Press(Keys.Down);
+				form.Hold(Keys.Right);
+				Switcher.Pump(200);
+				form.Release(Keys.Right);
+				Switcher.Pump(600);
+				Assert.Equal(new[] { "Calendar", "Notes", "Tasks", "Notes Options", "MS_SIPBUTTON" }, Device.Titles());
+
+				form.Hold(Keys.Right);
+				Switcher.Pump(800);
+
+				Assert.Equal(new[] { "Calendar", "Notes", "Notes Options", "MS_SIPBUTTON" }, Device.Titles());
+			});
+		}
+
+		[Fact]
 		public void HotKeyShowsTheSwitcherWithAFreshSnapshotAndExitReleasesIt()
 		{
 			Switcher.Run(form => {

@@ -598,8 +598,7 @@ namespace Dynamo3
 
 		private void keyDownTimer_Tick(object sender, EventArgs e){
 			if (this.keySelProg >= 0){
-				// Runs when a key has been held for 500 ms and closes the selected program. No
-				// code here enables this timer.
+				// Runs when a key has been held for 500 ms and closes the selected program.
 				this.DoClose(runningProgs[this.keySelProg]);
 				this.keySelProg = -1;
 			}
@@ -636,6 +635,7 @@ namespace Dynamo3
 		}
 		private void DynamoForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
+			this.keyDownTimer.Enabled = true;
 			Keys k = e.KeyCode;
 			switch (k){
 				case Keys.D0:
