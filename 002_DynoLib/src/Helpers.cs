@@ -151,7 +151,7 @@ namespace DynoLib
                 rk.SetValue("Open", ExecutingDir()+@"\dynamo3.exe");
                 rk.Close();
 
-                rk = Registry.CurrentUser.CreateSubKey(@"\Software\Microsoft\Today\Keys\113");
+                rk = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Today\Keys\113");
                 rk.SetValue("Default", "Dynamo");
                 rk.SetValue("Open", ExecutingDir()+@"\dynamo3.exe");
                 rk.Close();
@@ -565,7 +565,7 @@ namespace DynoLib
 		{
 			// CreateSubKey makes the key on first read. A missing value means off, only 1 means
 			// on, and a non-numeric value makes int.Parse throw.
-			RegistryKey autostart = Registry.LocalMachine.CreateSubKey(@"\Software\LanroliaSoftware\Dynamo2b");
+			RegistryKey autostart = Registry.LocalMachine.CreateSubKey(@"Software\LanroliaSoftware\Dynamo2b");
 			string autostartVal = (string)autostart.GetValue("autostart", "0"); // default to off
 			int i = int.Parse(autostartVal.ToString());
 			autostart.Close();
@@ -574,7 +574,7 @@ namespace DynoLib
 
 		public static void SetAutostart(bool autostart)
 		{
-			RegistryKey autostartKey = Registry.LocalMachine.CreateSubKey(@"\Software\LanroliaSoftware\Dynamo2b");
+			RegistryKey autostartKey = Registry.LocalMachine.CreateSubKey(@"Software\LanroliaSoftware\Dynamo2b");
 			string val = autostart? "1" : "0";
 			// The flag is saved before the link is touched, so it is stored even if writing the
 			// link fails.
