@@ -43,13 +43,12 @@ namespace Dynamo3.Tests
 			start.Tick += delegate {
 				start.Dispose();
 				try {
-					Assert(WaitFor(() => form.activations > 0 && !form.Visible), "the form hides at start");
+					Xunit.Assert.True(WaitFor(() => form.activations > 0 && !form.Visible), "the form hides at start");
 					test(form);
 				} catch (Exception e) {
 					error = e;
 				}
-				if (!form.IsDisposed)
-					form.Menu.MenuItems[0].PerformClick();
+				form.Menu.MenuItems[0].PerformClick();
 			};
 			start.Start();
 			// The pointer rests in a corner where no tile lies, so that it points at none.
@@ -65,12 +64,6 @@ namespace Dynamo3.Tests
 		{
 			activations++;
 			base.OnActivated(e);
-		}
-
-		static void Assert(bool condition, string what)
-		{
-			if (!condition)
-				throw new Exception("Not so: " + what);
 		}
 
 		public static bool WaitFor(Func<bool> condition)
@@ -96,17 +89,22 @@ namespace Dynamo3.Tests
 			Pump(500);
 		}
 
-		// The centre of tile i of n, as SnapshotPlacer lays them inside the form's borders.
+		// Tile i of n, as SnapshotPlacer lays them inside the form's borders.
+		Rectangle Placement(int i, int n)
+		{
+			return SnapshotPlacer.GetPlacements(n, this.Width - 4, this.Height - 4)[i];
+		}
+
 		public Point Tile(int i, int n)
 		{
-			Rectangle tile = SnapshotPlacer.GetPlacements(n, this.Width - 4, this.Height - 4)[i];
+			Rectangle tile = Placement(i, n);
 			return new Point(tile.X + tile.Width / 2, tile.Y + tile.Height / 2);
 		}
 
 		// A point inside the close box of tile i of n, at the top right corner of its snapshot.
 		public Point CloseBox(int i, int n)
 		{
-			Rectangle tile = SnapshotPlacer.GetPlacements(n, this.Width - 4, this.Height - 4)[i];
+			Rectangle tile = Placement(i, n);
 			return new Point(tile.Right - 7, tile.Top + 10);
 		}
 
