@@ -180,6 +180,12 @@ namespace Dynamo3.Tests
 				Switcher.Pump(600);
 				Assert.Equal(new[] { "Calendar", "Notes", "Tasks", "Notes Options", "MS_SIPBUTTON" }, Device.Titles());
 
+				// 0 shows its message and closes nothing, though its release goes to the box; Tasks
+				// stays in the list and selected, for the hold below.
+				Assert.Equal("Options will activate here", Switcher.MessageBoxText(() => form.Hold(Keys.D0)));
+				Switcher.Pump(600);
+				Assert.Equal(new[] { "Calendar", "Notes", "Tasks", "Notes Options", "MS_SIPBUTTON" }, Device.Titles());
+
 				form.Hold(Keys.Right);
 				Switcher.Pump(800);
 

@@ -635,13 +635,13 @@ namespace Dynamo3
 		}
 		private void DynamoForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			this.keyDownTimer.Enabled = true;
 			Keys k = e.KeyCode;
 			switch (k){
 				case Keys.D0:
 					MessageBox.Show("Options will activate here");
 					break;
 				default:
+					this.keyDownTimer.Enabled = true;
 					break;
 			}
 		}
