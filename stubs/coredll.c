@@ -8,6 +8,9 @@
  *   memory, not the file. Handles are numbered by line, topmost first.
  * - Keys: the file named by COREDLL_KEYS lists the key codes held down now, one a line. A key that
  *   becomes held while a hot key is registered for it queues a WM_HOTKEY for PeekMessage.
+ * - Drawing: DCs and DIB sections come from small tables, and a call fails when its table is full.
+ *   A window's DC goes back with ReleaseDC for that window; a DIB section and its bits with
+ *   DeleteObject.
  * - Each change to the device is told in one line on stderr.
  * A handle the stand-in did not make, such as the program's own form, counts as a live window. */
 #include <stdarg.h>
@@ -40,7 +43,7 @@ typedef struct {
 } Window;
 
 typedef struct { intptr_t window; intptr_t selected; int used; } DC;
-typedef struct { int width, height, bpp; unsigned char *bits; } DIB;
+typedef struct { int width, height, bpp, used; unsigned char *bits; } DIB;
 typedef struct { intptr_t hwnd; int id; unsigned mods, vk; } HotKey;
 typedef struct { void *hwnd; int message; intptr_t wParam, lParam; int time, x, y; } MSG;
 
@@ -53,7 +56,6 @@ static char desktop_text[MAX_FILE + 1] = "\1"; /* never the text of a file: the 
 
 static DC dcs[MAX_DCS];
 static DIB dibs[MAX_DIBS];
-static int next_dib;
 static HotKey hotkeys[MAX_HOTKEYS];
 static int hotkey_count;
 static MSG queue[MAX_MESSAGES];
@@ -347,16 +349,27 @@ static void *free_dc(void *hdc)
 	return (void *)1;
 }
 
-void *ReleaseDC(void *hWnd, void *hdc) { (void)hWnd; return free_dc(hdc); }
+/* A window's DC is released only with the window it was got for. */
+void *ReleaseDC(void *hWnd, void *hdc)
+{
+	DC *dc = dc_of(hdc);
+	return dc && dc->window == (intptr_t)hWnd ? free_dc(hdc) : NULL;
+}
 
 void *DeleteDC(void *hdc) { return free_dc(hdc); }
 
-/* The caller frees the bits with LocalFree; a DIB's slot is taken again by a later one. */
+/* The DIB owns its bits until DeleteObject frees both; with every slot taken it fails. */
 void *CreateDIBSection(void *hdc, const int32_t *header, unsigned usage, void **bits, void *section, unsigned offset)
 {
 	(void)hdc, (void)usage, (void)section, (void)offset;
-	int slot = next_dib++ % MAX_DIBS;
+	int slot = 0;
+	while (slot < MAX_DIBS && dibs[slot].used)
+		slot++;
+	*bits = NULL;
+	if (slot == MAX_DIBS)
+		return NULL;
 	DIB *dib = &dibs[slot];
+	dib->used = 1;
 	dib->width = header[1];
 	dib->height = header[2];
 	dib->bpp = ((const int16_t *)header)[7];
@@ -364,6 +377,16 @@ void *CreateDIBSection(void *hdc, const int32_t *header, unsigned usage, void **
 	dib->bits = calloc(1, (size_t)stride * abs(dib->height));
 	*bits = dib->bits;
 	return (void *)(intptr_t)(DIB_BASE + slot);
+}
+
+int DeleteObject(void *object)
+{
+	intptr_t slot = (intptr_t)object - DIB_BASE;
+	if (slot < 0 || slot >= MAX_DIBS || !dibs[slot].used)
+		return 0;
+	free(dibs[slot].bits);
+	dibs[slot].used = 0;
+	return 1;
 }
 
 void *SelectObject(void *hdc, void *object)

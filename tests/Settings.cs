@@ -22,7 +22,7 @@ namespace Dynamo3.Tests
 
 			Hashtable read = Helpers.LoadFileSettings(file);
 
-			string dir = Helpers.ExecutingDir() + "\\";
+			string dir = Helpers.ExecutingDir();
 			Assert.Equal(3, read.Count);
 			Assert.Equal(dir + "images\\close.png", read["close image"]);
 			Assert.Equal("1,2,3", read["background color"]);
@@ -54,6 +54,11 @@ namespace Dynamo3.Tests
 			Assert.Equal("0", Registry.LocalMachine.OpenSubKey(@"Software\LanroliaSoftware\Dynamo2b").GetValue("autostart"));
 			Assert.False(File.Exists(link));
 			Assert.False(Helpers.GetAutostart());
+
+			// Without the Shell Folders key the link is looked for in \Windows\StartUp.
+			Registry.LocalMachine.DeleteSubKeyTree(@"Explorer\Shell Folders");
+			Helpers.SetAutostart(false);
+			Assert.False(Helpers.GetAutostart());
 		}
 
 		[Fact]
@@ -64,7 +69,7 @@ namespace Dynamo3.Tests
 			foreach (string keys in new[] { "Home", "Today" }) {
 				RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\" + keys + @"\Keys\113");
 				Assert.Equal("Dynamo", key.GetValue("Default"));
-				Assert.Equal(Helpers.ExecutingDir() + @"\dynamo3.exe", key.GetValue("Open"));
+				Assert.Equal(Helpers.ExecutingDir() + "dynamo3.exe", key.GetValue("Open"));
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace Dynamo3.Tests
 			Assert.True(Helpers.IsTopMost(clock));
 
 			Device.Desktop("Notes|0x10000000|0|1|11|0|0|1|0", "Clock|0x10000000|0x08000008|2|12|0|0|1|0");
-			Assert.True(Helpers.IsTopMost(Device.Window("Notes")));
+			Assert.False(Helpers.IsTopMost(Device.Window("Notes")));
 			Device.Desktop("Notes|0x10000000|0|1|11|0|0|1|0");
 			Assert.Equal(IntPtr.Zero, Helpers.GetTopMost(Device.Window("Notes")));
 		}
@@ -102,6 +102,17 @@ namespace Dynamo3.Tests
 			Assert.Equal(new Size(6, 3), shot.Size);
 			Assert.Equal(Color.FromArgb(0x40, 0x60, 0xc0), shot.GetPixel(5, 2));
 			Assert.Throws<ArgumentException>(() => Helpers.CaptureScreen(5, 3));
+
+			// Each capture gives back the device's DCs and DIB section, so the snapshot timer can
+			// go on capturing.
+			for (int i = 0; i < 40; i++)
+				shot = Helpers.CaptureScreen(6, 3);
+			Assert.Equal(Color.FromArgb(0x40, 0x60, 0xc0), shot.GetPixel(0, 0));
+
+			// The file holds rows of three bytes a pixel, padded to four bytes.
+			byte[] file = DrawingWrapper.CreateBitmap(6, 3, new byte[54], DrawingWrapper.GetOurNiceBitmap(6, 3));
+			Assert.Equal(14 + 40 + 20 * 3, file.Length);
+			Assert.Equal(file.Length, BitConverter.ToInt32(file, 2));
 		}
 
 		[Fact]
@@ -117,6 +128,9 @@ namespace Dynamo3.Tests
 			Assert.True(notes == new RunningProgram(Device.Window("Notes")));
 			Assert.True(notes != new RunningProgram(Device.Window("Calendar")));
 			Assert.False(notes == null);
+			RunningProgram none = null;
+			Assert.True(none == null);
+			Assert.False(none != null);
 		}
 
 		[Fact]

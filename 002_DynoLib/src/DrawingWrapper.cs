@@ -53,9 +53,10 @@ namespace DynoLib
                 throw (new ArgumentException("Width must be an even number"));
             }
             
-            // Magic number 14 is the size of the header.
+            // Magic number 14 is the size of the header. Each row holds three bytes a pixel,
+            // padded to a multiple of four bytes.
 
-            int filesize = 14 + Marshal.SizeOf(typeof(BITMAPINFO)) + (width << 3) * height;
+            int filesize = 14 + Marshal.SizeOf(typeof(BITMAPINFO)) + ((width * 3 + 3) / 4 * 4) * height;
             byte[] data = new byte[filesize];
 
             BitConverter.GetBytes((short)0x4D42).CopyTo(data, 0);

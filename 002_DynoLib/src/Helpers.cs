@@ -148,12 +148,12 @@ namespace DynoLib
             {
                 RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Home\Keys\113");
                 rk.SetValue("Default", "Dynamo");
-                rk.SetValue("Open", ExecutingDir()+@"\dynamo3.exe");
+                rk.SetValue("Open", ExecutingDir()+@"dynamo3.exe");
                 rk.Close();
 
                 rk = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Today\Keys\113");
                 rk.SetValue("Default", "Dynamo");
-                rk.SetValue("Open", ExecutingDir()+@"\dynamo3.exe");
+                rk.SetValue("Open", ExecutingDir()+@"dynamo3.exe");
                 rk.Close();
             }
 
@@ -171,7 +171,7 @@ namespace DynoLib
 				return result; // empty result
 
 			StreamReader reader = new StreamReader(file);
-			string executingDir = Helpers.ExecutingDir()+"\\";
+			string executingDir = Helpers.ExecutingDir();
 			string imageDir = executingDir + "images\\";
 			string themeDir = executingDir + "themes\\";
 
@@ -426,9 +426,7 @@ namespace DynoLib
 			foreach(IntPtr win in windows)
 			{
 				int style = Win32Window.GetWindowLong(win, unchecked((GWL)GWL.EXSTYLE));
-				// Unlike GetTopMost, this counts only a style exactly equal to TOPMOST, with no
-				// other bits set.
-				if(style == (int)WS_EX.TOPMOST && win != checkWin)
+				if((style&(int)WS_EX.TOPMOST) == (int)WS_EX.TOPMOST && win != checkWin)
 					return false;
 			}
 			return true;
@@ -465,9 +463,10 @@ namespace DynoLib
 			// We want to dispose of the current bitmap.
 			DrawingWrapper.SelectObject(memDc, oldbmp);
 			DrawingWrapper.DeleteDC(memDc);
-			DrawingWrapper.ReleaseDC(System.IntPtr.Zero,hWndDc);
+			DrawingWrapper.ReleaseDC(hWnd,hWndDc);
 			DrawingWrapper.ReleaseDC(hWnd, dc);
-			Helpers.LocalFree(pvBits);
+			// pvBits belongs to the DIB section, which is deleted with it.
+			DrawingWrapper.DeleteObject(dib);
 
 			// use this method to export as .bmp if you want
 			byte[] bmpData = DrawingWrapper.CreateBitmap(width, height, bitmapData, bmi1);
@@ -583,16 +582,17 @@ namespace DynoLib
 
 
 			RegistryKey folderKey = Registry.LocalMachine.OpenSubKey(@"Explorer\Shell Folders");
-            // Falls back to \Windows\StartUp when the value is absent.
-            string startupDir = (string)folderKey.GetValue("StartUp", @"\Windows\StartUp") + @"\";
-            folderKey.Close();
+            // Falls back to \Windows\StartUp when the key or the value is absent.
+            string startupDir = (folderKey == null ? @"\Windows\StartUp" : (string)folderKey.GetValue("StartUp", @"\Windows\StartUp")) + @"\";
+            if (folderKey != null)
+                folderKey.Close();
 
 			if(autostart)
 			{
 				// create autostart link
 				StreamWriter sw = new StreamWriter(startupDir+@"dynamo.lnk", false);
 				// The shortcut is a one-line text file with the quoted target path after '#'.
-				sw.WriteLine(@"260#""" + Helpers.ExecutingDir()+@"\Dynamo2.exe""");
+				sw.WriteLine(@"260#""" + Helpers.ExecutingDir()+@"Dynamo2.exe""");
 				sw.Close();
 			}
 			else

@@ -25,15 +25,14 @@ namespace DynoLib
       }
       public static bool operator ==(RunningProgram x, RunningProgram y)
       {
-         // Two entries are equal only when their window handles match. A null on either side, even
-         // on both sides, gives false.
+         // Two entries are equal when their window handles match. Null equals only null.
          try
          {
             return x.Hwnd == y.Hwnd;
          }
          catch (NullReferenceException)
          {
-            return false;
+            return (object)x == (object)y;
          }
       }
       public static bool operator !=(RunningProgram x, RunningProgram y)
