@@ -270,9 +270,12 @@ namespace Dynamo3
 			if (this.snapshotQuality < 1.0 && this.snapshotQuality > 0.0){
 				Bitmap thumbSize = new Bitmap((int)(this.Width*this.snapshotQuality), (int)(this.Height*this.snapshotQuality));
 				Graphics thumbG = Graphics.FromImage(thumbSize);
+				ImageAttributes atts = new ImageAttributes();
 
-				thumbG.DrawImage(image, new Rectangle(0,0,thumbSize.Width,thumbSize.Height), 0,0, image.Width, image.Height, GraphicsUnit.Pixel, new ImageAttributes());
+				thumbG.DrawImage(image, new Rectangle(0,0,thumbSize.Width,thumbSize.Height), 0,0, image.Width, image.Height, GraphicsUnit.Pixel, atts);
+				atts.Dispose();
 				thumbG.Dispose();
+				image.Dispose();
 				image = thumbSize;
 			}
 			p.Snapshot = image;
@@ -319,6 +322,13 @@ namespace Dynamo3
 			}
 			foreach (RunningProgram trem in remove){
 				this.runningProgs.Remove(trem);
+			}
+			// A replaced snapshot is released unless the new entry or one still listed shows it,
+			// as the programs found at start share the placeholder.
+			foreach (RunningProgram trem in remove){
+				if (trem.Snapshot != rp.Snapshot && !this.runningProgs.Exists(delegate(RunningProgram o){ return o.Snapshot == trem.Snapshot; })){
+					trem.Snapshot.Dispose();
+				}
 			}
 
 			this.runningProgs.Insert(0, rp);
@@ -462,8 +472,10 @@ namespace Dynamo3
 				placeImg = new Rectangle(dest.X, dest.Y,
 					realS.Width, realS.Height);//dont use borders
 			}
+			ImageAttributes atts = new ImageAttributes();
 			g.DrawImage(image, placeImg, 
-				0, 0, image.Width, image.Height, GraphicsUnit.Pixel, new ImageAttributes());
+				0, 0, image.Width, image.Height, GraphicsUnit.Pixel, atts);
+			atts.Dispose();
 		}
 		private bool DrawSnaps(Graphics g){
 			return DrawSnaps(g, false);
@@ -502,6 +514,16 @@ namespace Dynamo3
 				// box reports it.
 				string placeHolderName = "Dynamo3.images."+this.setWidth+"x"+this.setHeight+".jpg";
 				this.placeHolder = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(placeHolderName));
+				// The buffers of an earlier size are released; the placeholder stays with the
+				// programs that show it.
+				if (this.buffer != null){
+					this.bufferG.Dispose();
+					this.buffer2G.Dispose();
+					this.buffer3G.Dispose();
+					this.buffer.Dispose();
+					this.buffer2.Dispose();
+					this.buffer3.Dispose();
+				}
 
 				this.buffer = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(placeHolderName));
 				this.buffer2 = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(placeHolderName));
@@ -718,6 +740,8 @@ namespace Dynamo3
                             Graphics graphics = this.CreateGraphics();
                             Font font = new Font(TEXT_BOX_FONT.Name, TEXT_BOX_FONT.Size, TEXT_BOX_FONT.Style);
                             SizeF textsize = graphics.MeasureString(p.Title, font);
+                            font.Dispose();
+                            graphics.Dispose();
                             int x = (int)(p.Location.X + p.Location.Width / 2 - textsize.Width / 2) - TEXT_BUFFER;
                             int y = (int)(p.Location.Y + p.Location.Height / 2 - textsize.Height / 2) - TEXT_BUFFER;
                             int w = (int)textsize.Width + TEXT_BUFFER * 2;

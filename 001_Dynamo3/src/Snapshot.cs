@@ -83,10 +83,11 @@ namespace Dynamo3
 			// DIB when it is deleted.
 			PlatformInvoke.CoreDll.SelectObject(hMemDC, hOldBitmap);
 			PlatformInvoke.CoreDll.DeleteDC(hMemDC);
-			PlatformInvoke.CoreDll.ReleaseDC(IntPtr.Zero, hDC);
-			PlatformInvoke.CoreDll.ReleaseDC(IntPtr.Zero, src);
+			PlatformInvoke.CoreDll.ReleaseDC(hwnd, hDC);
+			PlatformInvoke.CoreDll.ReleaseDC(hwnd, src);
 
-			PlatformInvoke.CoreDll.LocalFree(pixelmap);
+			// pixelmap belongs to the DIB section, which is deleted with it.
+			PlatformInvoke.CoreDll.DeleteObject(hBitmap);
 
 			// CreateBitmap throws ArgumentException when the working area width is odd.
 			byte[] data1 = DrawingWrapper.CreateBitmap(size.Width, size.Height, data, bi);
@@ -102,8 +103,11 @@ namespace Dynamo3
 				Bitmap screen = new Bitmap((int)((double)size.Width * Settings.snapshotQuality),(int)((double)size.Height * Settings.snapshotQuality));
 
 				Graphics g = Graphics.FromImage(screen);
-				g.DrawImage(bmp, new Rectangle(0, 0, screen.Width, screen.Height),0,0,bmp.Width,bmp.Height, GraphicsUnit.Pixel,new ImageAttributes());
+				ImageAttributes atts = new ImageAttributes();
+				g.DrawImage(bmp, new Rectangle(0, 0, screen.Width, screen.Height),0,0,bmp.Width,bmp.Height, GraphicsUnit.Pixel,atts);
+				atts.Dispose();
 				g.Dispose();
+				bmp.Dispose();
 				bmp = screen;
 			}
 	
@@ -162,7 +166,9 @@ namespace Dynamo3
 			// frameNumber must lie in 0..animationSpeed of the last CalculateTransition. The drawn
 			// frame is stored so a later transition starts from it.
 			Rectangle frame = (Rectangle)animationFrames[frameNumber];
-			g.DrawImage(this.bitmap, frame, 0, 0, this.bitmap.Width, this.bitmap.Height, GraphicsUnit.Pixel, new ImageAttributes());
+			ImageAttributes atts = new ImageAttributes();
+			g.DrawImage(this.bitmap, frame, 0, 0, this.bitmap.Width, this.bitmap.Height, GraphicsUnit.Pixel, atts);
+			atts.Dispose();
 			this.frame = frame;
 		}
 	}
@@ -170,6 +176,7 @@ namespace Dynamo3
 	/// <summary>
 	/// Fields are serialized in this order as the info header of the BMP file.
 	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
 	public class BITMAPINFO
 	{
 		public int biSize;
@@ -209,7 +216,8 @@ namespace Dynamo3
 			//file size
 			//BMP file header size (14 bytes) - 2 bytes for biType + 4 bytes for bfSize + 2 bytes for bfReserved1 
 			//+ 2 bytes for bfReserved2 + 4 bytes for bfOffBits = 14 bytes
-			int ImageSize = 14 + Marshal.SizeOf(typeof(BITMAPINFO)) + (width << 3) * height;
+			//then rows of 3 bytes a pixel, padded to a multiple of 4 bytes
+			int ImageSize = 14 + Marshal.SizeOf(typeof(BITMAPINFO)) + ((width * 3 + 3) / 4 * 4) * height;
 			byte[] data = new byte[ImageSize];
 
 			//inserting data into file

@@ -58,7 +58,8 @@ namespace Dynamo3
             InitGraphics();
 			
             // Cleared first so that calling Init again does not leave duplicates of windows
-            // already listed.
+            // already listed; their bitmaps are released.
+            foreach (Snapshot s in snapshotList) s.Bitmap.Dispose();
             snapshotList.Clear();
             foreach (Process p in processList.Items) {
                 if (p.MainWindowHandle != IntPtr.Zero &&
@@ -77,6 +78,16 @@ namespace Dynamo3
             // Initializes the graphics.
 			
             Size scrSize = Screen.PrimaryScreen.WorkingArea.Size;
+
+            // Release the buffers of an earlier call
+            if (buffer != null) {
+                bufferG.Dispose();
+                buffer2G.Dispose();
+                buffer3G.Dispose();
+                buffer.Dispose();
+                buffer2.Dispose();
+                buffer3.Dispose();
+            }
 
             // Create in-memory bitmaps (used to draw off screen)
             buffer  = new Bitmap(scrSize.Width, scrSize.Height);
@@ -168,8 +179,7 @@ namespace Dynamo3
                 if (hProcess != IntPtr.Zero) {
                     uint exit_code = 0;
                     // The process id is passed here, not the handle just opened; a failed call
-                    // throws, leaving the opened handle unclosed and the rest of the list
-                    // unchecked.
+                    // closes the handle and throws, leaving the rest of the list unchecked.
                     bool exitCodeResult = PlatformInvoke.CoreDll.GetExitCodeProcess(s.Process.ProcessId, out exit_code);
                     if (exitCodeResult) {
                         // Process has finished
@@ -180,6 +190,7 @@ namespace Dynamo3
                     }
                     else {
           	          int lastPInvokeError = PlatformInvoke.CoreDll.GetLastError();
+                        PlatformInvoke.CoreDll.CloseHandle(hProcess);
                         throw new Exception("Can not get exit code. Error code: " + lastPInvokeError);
                     }
      
@@ -231,9 +242,11 @@ namespace Dynamo3
             // focus.
 			
             if (activeSnapshot != null) MoveSnapshotToEnd(activeSnapshot);
+            // An empty list has no tiles; it would give rows 0 and a divide by zero below.
+            if (snapshotList.Count == 0) return;
 			
             // With 5 snapshots: rows = ceil(sqrt 5) = 3, columns = ceil(3 - (9 - 5) / 3) =
-            // ceil(1.67) = 2. An empty list gives rows 0 and a divide by zero below.
+            // ceil(1.67) = 2.
             int      rows = (int)Math.Ceiling(Math.Sqrt(snapshotList.Count));
             int      columns = (int)Math.Ceiling(rows -
                                                  (Math.Pow(rows, 2) - snapshotList.Count) / rows);
