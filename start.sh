@@ -4,7 +4,7 @@
 # $DYNAMO3_HOME (default ~/.dynamo3).
 set -e
 top=$(cd "$(dirname "$0")" && pwd)
-dotnet build "$top/001_Dynamo3/Dynamo3.csproj" -nologo -v q -clp:ErrorsOnly
+dotnet build "$top/Dynamo3/Dynamo3.csproj" -nologo -v q -clp:ErrorsOnly
 home=${DYNAMO3_HOME:-$HOME/.dynamo3}
 mkdir -p "$home/registry"
 : > "$home/keys"
@@ -18,5 +18,5 @@ Taps and keys: xdotool (DISPLAY=:$n xdotool mousemove 60 80 click 1; xdotool key
 INFO
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$home/registry"
 export COREDLL_DESKTOP="$top/stubs/desktop.txt" COREDLL_KEYS="$home/keys"
-cd "$top/001_Dynamo3/bin/Debug/net48"
+cd "$top/Dynamo3/bin/Debug/net48"
 mono Dynamo3.exe
