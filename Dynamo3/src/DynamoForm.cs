@@ -76,10 +76,10 @@ namespace Dynamo3
 
 		bool moved = false;
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem toolsMenuItem;
 		private System.Windows.Forms.MenuItem selectedDetailMenuItem;
-		private System.Windows.Forms.MenuItem menuItem3;
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem allHereMenuItem;
+		private System.Windows.Forms.MenuItem allMenuItem;
 		private System.ComponentModel.IContainer components;
 
 		public DynamoForm()
@@ -119,12 +119,12 @@ namespace Dynamo3
 			// Writes the settings to the registry whichever source they came from, so the next
 			// start reads them from the registry.
 			Helpers.SaveRegSettings(this.settings);
-			Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\CylaLor\\Dynamo2b");
-			string location = (string)hkcu.GetValue("location","");
+			Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\CylaLor\\Dynamo2b");
+			string location = (string)hklm.GetValue("location","");
 			if (location==""){
-				hkcu.SetValue("location", startDir);
+				hklm.SetValue("location", startDir);
 			} else if (location != startDir){//referenced DLL path is where it exists
-				hkcu.Close();
+				hklm.Close();
 				try{
 					Microsoft.Win32.Registry.LocalMachine.DeleteSubKey("Software\\CylaLor\\Dynamo2");
 				} catch {
@@ -138,20 +138,20 @@ namespace Dynamo3
 				this.loadSettings();//try again
 				return;
 			}
-			this.hotkey = int.Parse((string)hkcu.GetValue("hotkey",""+DynamoForm.DEFAULT_HOTKEY));
-			this.animationSpeed = int.Parse((string)hkcu.GetValue("speed",""+DynamoForm.DEFAULT_SPEED));
+			this.hotkey = int.Parse((string)hklm.GetValue("hotkey",""+DynamoForm.DEFAULT_HOTKEY));
+			this.animationSpeed = int.Parse((string)hklm.GetValue("speed",""+DynamoForm.DEFAULT_SPEED));
             // Overrides any stored speed. The value written back below is therefore always 15.
             this.animationSpeed = 15;
-			hkcu.SetValue("hotkey", ""+this.hotkey);
-			hkcu.SetValue("speed", ""+this.animationSpeed);
-			hkcu.Close();
+			hklm.SetValue("hotkey", ""+this.hotkey);
+			hklm.SetValue("speed", ""+this.animationSpeed);
+			hklm.Close();
 		}
 
 		private void SetAnimSpeed(AnimationSpeed speed){
 			this.animationSpeed = (int)speed;
-			Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\CylaLor\\Dynamo2b");
-			hkcu.SetValue("speed", ""+this.animationSpeed);
-			hkcu.Close();
+			Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\CylaLor\\Dynamo2b");
+			hklm.SetValue("speed", ""+this.animationSpeed);
+			hklm.Close();
 		}
 
 		private void applySettings(){
@@ -369,19 +369,17 @@ namespace Dynamo3
 		private Size GetFinalScale(Bitmap image, Rectangle dest){
 			double xRatio = ((double)dest.Width)/((double)image.Width);
 			double yRatio = ((double)dest.Height)/((double)image.Height);
-			int finalDstWidth = dest.Height;
-			int finalDstHeigt = dest.Width;
-			bool x = xRatio < yRatio;
-			if (x){
-				finalDstWidth = (int)(image.Height*xRatio);
+			int finalDstHeight = dest.Height;
+			int finalDstWidth = dest.Width;
+			if (xRatio < yRatio){
+				finalDstHeight = (int)(image.Height*xRatio);
 			} else {
-				finalDstHeigt = (int)(image.Width*yRatio);
+				finalDstWidth = (int)(image.Width*yRatio);
 			}
-			// Width and height are swapped in the locals, so they are swapped back here. The
-			// result fits the image inside dest while keeping its aspect ratio. For example, a
-			// 240x320 image in a 100x100 dest gives xRatio 0.417, which is less than yRatio 0.3125
-			// is false, so height is the limit and the size is 75x100.
-			return new Size(finalDstHeigt, finalDstWidth);
+			// The result fits the image inside dest while keeping its aspect ratio. For example, a
+			// 240x320 image in a 100x100 dest gives xRatio 0.417, not less than yRatio 0.3125, so
+			// height is the limit and the size is 75x100.
+			return new Size(finalDstWidth, finalDstHeight);
 		}
 		private void CalculatePlacements(){
 			if (this.runningProgs.Count == 0){
@@ -389,7 +387,7 @@ namespace Dynamo3
 			}
 			Rectangle[] placements = SnapshotPlacer.GetPlacements(
 				this.runningProgs.Count, this.Width-2*HOR_BORDER, this.Height-2*VER_BORDER);
-			RunningProgram o = (RunningProgram)this.runningProgs[0];
+			RunningProgram o = this.runningProgs[0];
 			Size realS = this.GetFinalScale(o.Snapshot, placements[0]);
 			int width = realS.Width;
 			int height = realS.Height;
@@ -446,7 +444,7 @@ namespace Dynamo3
 			g.DrawImage(this.buffer2, 0, 0);
 			g.Dispose();
 		}
-		private void DrawCloseImages(Graphics e, int mx, int my){//mouse x, mouse y
+		private void DrawCloseImages(Graphics g, int mx, int my){//mouse x, mouse y
 			Image image = this.closeImage;
 			Image clickImage = this.closesImage;
 			foreach (RunningProgram p in this.runningProgs){
@@ -458,7 +456,7 @@ namespace Dynamo3
 					// The pressed image is shown while the pointer is within the box, which is
 					// inset by one pixel.
 					Image im = closeLoc.Contains(mx,my)?clickImage : image;
-					e.DrawImage(im, dest, 0, 0, im.Width, im.Height, GraphicsUnit.Pixel, this.imageAtts);
+					g.DrawImage(im, dest, 0, 0, im.Width, im.Height, GraphicsUnit.Pixel, this.imageAtts);
 				}
 			}			
 		}
@@ -466,7 +464,7 @@ namespace Dynamo3
 			Size realS = this.GetFinalScale(image, dest);
 			Rectangle placeImg;
 			if (useborder){
-				placeImg = new Rectangle(dest.X+HOR_BORDER, dest.Y+HOR_BORDER,
+				placeImg = new Rectangle(dest.X+HOR_BORDER, dest.Y+VER_BORDER,
 					realS.Width, realS.Height);//use borders
 			} else {
 				placeImg = new Rectangle(dest.X, dest.Y,
@@ -486,7 +484,7 @@ namespace Dynamo3
 			// Draw from last to first so that the first entry, the most recent program, is painted
 			// on top.
 			for (int i= this.runningProgs.Count-1; i>=0; i--){
-				RunningProgram p = (RunningProgram) this.runningProgs[i];
+				RunningProgram p = this.runningProgs[i];
 				this.DrawSingleSnap(this.bufferG, p.Snapshot, p.CurrentLocation, true);
 				this.Move(p);
 			}
@@ -839,7 +837,7 @@ namespace Dynamo3
 			if (e.KeyCode == Keys.F21){//hotkey for re-entering options
 				return;
 			}
-			if (e.KeyCode == Keys.Return || e.KeyCode == Keys.Return)
+			if (e.KeyCode == Keys.Return)
 			{
 				if (this.keySelProg >= 0){
 					this.SwitchToProg(this.runningProgs[this.keySelProg]);
@@ -935,11 +933,11 @@ namespace Dynamo3
 			if (this.keySelProg < 0 || this.keySelProg >= this.runningProgs.Count){
 				return;
 			}
-			RunningProgram rp = (RunningProgram)this.runningProgs[this.keySelProg];
+			RunningProgram rp = this.runningProgs[this.keySelProg];
 			string message = "";
 			message += rp.Hwnd+"\n"+rp.Title;
 			GWL style = Helpers.GetStyle(rp.Hwnd);
-			message += "\nStyle: "+((GWL)style);
+			message += "\nStyle: "+style;
 			WS[] styles = Helpers.GetStyles(rp.Hwnd);
 			message += "\nStyles: ";
 			foreach (WS styl in styles){
@@ -976,41 +974,41 @@ namespace Dynamo3
 		{
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.exitMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.toolsMenuItem = new System.Windows.Forms.MenuItem();
 			this.selectedDetailMenuItem = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.allHereMenuItem = new System.Windows.Forms.MenuItem();
+			this.allMenuItem = new System.Windows.Forms.MenuItem();
 			this.SuspendLayout();
 			// 
 			// mainMenu1
 			// 
 			this.mainMenu1.MenuItems.Add(this.exitMenuItem);
-			this.mainMenu1.MenuItems.Add(this.menuItem1);
+			this.mainMenu1.MenuItems.Add(this.toolsMenuItem);
 			// 
 			// exitMenuItem
 			// 
 			this.exitMenuItem.Text = "Exit";
 			this.exitMenuItem.Click += new System.EventHandler(this.exitMenuItem_Click);
 			// 
-			// menuItem1
+			// toolsMenuItem
 			// 
-			this.menuItem1.MenuItems.Add(this.selectedDetailMenuItem);
-			this.menuItem1.MenuItems.Add(this.menuItem3);
-			this.menuItem1.MenuItems.Add(this.menuItem4);
-			this.menuItem1.Text = "Tools";
+			this.toolsMenuItem.MenuItems.Add(this.selectedDetailMenuItem);
+			this.toolsMenuItem.MenuItems.Add(this.allHereMenuItem);
+			this.toolsMenuItem.MenuItems.Add(this.allMenuItem);
+			this.toolsMenuItem.Text = "Tools";
 			// 
 			// selectedDetailMenuItem
 			// 
 			this.selectedDetailMenuItem.Text = "Sel det";
 			this.selectedDetailMenuItem.Click += new System.EventHandler(this.selectedDetailMenuItem_Click);
 			// 
-			// menuItem3
+			// allHereMenuItem
 			// 
-			this.menuItem3.Text = "All here";
+			this.allHereMenuItem.Text = "All here";
 			// 
-			// menuItem4
+			// allMenuItem
 			// 
-			this.menuItem4.Text = "All";
+			this.allMenuItem.Text = "All";
 			// 
 			// DynamoForm
 			// 
