@@ -278,14 +278,13 @@ namespace DynoLib
 		// gets the style bits for this window
 		public static GWL GetStyle(IntPtr win)
 		{
-			return (GWL)Win32Window.GetWindowLong(win, unchecked((GWL)GWL.STYLE));
+			return (GWL)Win32Window.GetWindowLong(win, GWL.STYLE);
         }		
 
 		// gets the style bits for this window
 		public static WS[] GetStyles(IntPtr win)
 		{
-			GWL style = (GWL)Win32Window.GetWindowLong(win, unchecked((GWL)GWL.STYLE));
-			int styleInt = (int)style;
+			int styleInt = Win32Window.GetWindowLong(win, GWL.STYLE);
 			System.Collections.ArrayList al = new System.Collections.ArrayList();
             // A member counts only when all of its bits are set, and any member whose value is
             // zero is always reported.
@@ -299,8 +298,7 @@ namespace DynoLib
 		// gets the extended style bits for this window
 		public static WS_EX[] GetExtendedStyles(IntPtr win)
 		{
-            GWL style = (GWL)Win32Window.GetWindowLong(win, unchecked((GWL)GWL.EXSTYLE));
-			int styleInt = (int)style;
+			int styleInt = Win32Window.GetWindowLong(win, GWL.EXSTYLE);
 			System.Collections.ArrayList al = new System.Collections.ArrayList();
             foreach (WS_EX value in Enum2.GetValues(typeof(WS_EX)))
 				if((styleInt&(int)value) == (int)value)
@@ -317,7 +315,7 @@ namespace DynoLib
 
 		public static long GetID(IntPtr win)
 		{
-            return Win32Window.GetWindowLong(win, unchecked((GWL)GWL.ID));
+            return Win32Window.GetWindowLong(win, GWL.ID);
 		}
 
         /// <summary>
@@ -352,10 +350,10 @@ namespace DynoLib
                 return true;
             }
 
-            int owner = Win32Window.GetWindowLong(window, unchecked((GWL)GWL.WNDPROC));
+            int wndProc = Win32Window.GetWindowLong(window, GWL.WNDPROC);
 
             // These windows are hidden with SetWindowPos instead of being sent a close.
-            if (owner == 0 || windowName == "Programs" || windowName == "Games")
+            if (wndProc == 0 || windowName == "Programs" || windowName == "Games")
             {
                 Win32Window.SetWindowPos(window, HWND.MESSAGE, 0, 0, 0, 0, SWP.HIDEWINDOW);
                 return (true);
@@ -412,7 +410,7 @@ namespace DynoLib
 			IntPtr[] windows = Helpers.GetAllWindows(anyWin);
 			foreach(IntPtr win in windows)
 			{
-				int style = Win32Window.GetWindowLong(win, unchecked((GWL)GWL.EXSTYLE));
+				int style = Win32Window.GetWindowLong(win, GWL.EXSTYLE);
 				if((style&(int)WS_EX.TOPMOST) == (int)WS_EX.TOPMOST)
 					return win; // it's topmost, so return it
 			}
@@ -425,7 +423,7 @@ namespace DynoLib
 			IntPtr[] windows = Helpers.GetAllWindows(checkWin);
 			foreach(IntPtr win in windows)
 			{
-				int style = Win32Window.GetWindowLong(win, unchecked((GWL)GWL.EXSTYLE));
+				int style = Win32Window.GetWindowLong(win, GWL.EXSTYLE);
 				if((style&(int)WS_EX.TOPMOST) == (int)WS_EX.TOPMOST && win != checkWin)
 					return false;
 			}
@@ -486,9 +484,9 @@ namespace DynoLib
 				return false; // definitely not!
 
 			bool weWantCapture = false;
-			bool popup = false;
+			bool border = false;
 			bool maximizeButton = false;
-			bool extraStuff = false;
+			bool popup = false;
 			int buttons = 0;
 
 			WS[] st = GetStyles(window);
@@ -502,9 +500,9 @@ namespace DynoLib
 				else if(style == WS.CAPTION)
 					buttons++;
 				else if(style == WS.BORDER)
-					popup = true;
+					border = true;
 				else if(style == WS.POPUP)
-					extraStuff = true;
+					popup = true;
 			}
 			
 			WS_EX[] ex = GetExtendedStyles(window);
@@ -513,8 +511,8 @@ namespace DynoLib
 					return false;
 
 
-			if(popup) { 
-				if(maximizeButton && buttons == 4 && !extraStuff)
+			if(border) { 
+				if(maximizeButton && buttons == 4 && !popup)
 					return false; // windows mobile program
 			}
 			
@@ -566,7 +564,7 @@ namespace DynoLib
 			// on, and a non-numeric value makes int.Parse throw.
 			RegistryKey autostart = Registry.LocalMachine.CreateSubKey(@"Software\LanroliaSoftware\Dynamo2b");
 			string autostartVal = (string)autostart.GetValue("autostart", "0"); // default to off
-			int i = int.Parse(autostartVal.ToString());
+			int i = int.Parse(autostartVal);
 			autostart.Close();
 			return i == 1;
 		}		

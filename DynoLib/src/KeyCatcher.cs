@@ -90,13 +90,13 @@ namespace DynoLib
 
         /// <summary>
         /// Releases any registration of this key not tied to a window, then registers it to hWnd
-        /// with the 0x0008 modifier, the same value as KeyModifier.Windows. The key code doubles as
+        /// with the WIN_MOD modifier, the same value as KeyModifier.Windows. The key code doubles as
         /// the hot key id.
         /// </summary>
         public static void HookKey(IntPtr hWnd, int key)
         {
             KeyCatcher.UnregisterHotKey(IntPtr.Zero, key);
-            KeyCatcher.RegisterHotKey(hWnd, key, 0x0008, (uint)key);
+            KeyCatcher.RegisterHotKey(hWnd, key, WIN_MOD, (uint)key);
         }
 
         public static void UnregisterAll()
@@ -132,7 +132,7 @@ namespace DynoLib
             for (int i = 0; i < 255; i++)
             {
                 UnregisterHotKey(IntPtr.Zero, i);
-                RegisterHotKey(hWnd, i, 0x0008, (uint)i);
+                RegisterHotKey(hWnd, i, WIN_MOD, (uint)i);
             }
         }
 

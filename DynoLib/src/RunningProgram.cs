@@ -18,10 +18,7 @@ namespace DynoLib
       {
          Hwnd = hwnd;
          Title = Helpers.GetWindowName(hwnd);
-         uint newpid = 0;
-         uint newthreadid = Helpers.GetWindowThreadProcessId(hwnd, ref newpid);
-         pid = newpid;
-         threadid = newthreadid;
+         threadid = Helpers.GetWindowThreadProcessId(hwnd, ref pid);
       }
       public static bool operator ==(RunningProgram x, RunningProgram y)
       {
