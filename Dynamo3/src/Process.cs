@@ -74,11 +74,11 @@ namespace Dynamo3
 			if(force) 
 			{
 				// The process handle is closed on both the success and failure paths.
-				IntPtr hwnd = PlatformInvoke.CoreDll.OpenProcess(PlatformInvoke.CoreDll.ProcessAccessFlags.All,0,processId);
+				IntPtr hProcess = PlatformInvoke.CoreDll.OpenProcess(PlatformInvoke.CoreDll.ProcessAccessFlags.All,0,processId);
 				if (
-					!(PlatformInvoke.CoreDll.TerminateProcess(hwnd,1)) //Kill the req process
-					) { PlatformInvoke.CoreDll.CloseHandle(hwnd); return false;}  
-				PlatformInvoke.CoreDll.CloseHandle(hwnd);
+					!(PlatformInvoke.CoreDll.TerminateProcess(hProcess,1)) //Kill the req process
+					) { PlatformInvoke.CoreDll.CloseHandle(hProcess); return false;}  
+				PlatformInvoke.CoreDll.CloseHandle(hProcess);
 				return true;
 			}
 			else
